@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -319,7 +320,7 @@ namespace VideoPngTools
                                             // Infinity or NaN, and the empty catch hides any
                                             // failure from the progress bar.
                                             TimeSpan totalDuration = GetVideoDuration(videoPath);
-                                            double percent = Math.Min(100, (outTimeMs / totalDuration.TotalMilliseconds) * 100);
+                                            double percent = Math.Min(100, (outTimeMs / 1000 / totalDuration.TotalMilliseconds) * 100);
                                             ProgressBar.Value = percent;
                                             ProgressText.Text = $"{percent:F1}%";
                                         }
@@ -617,9 +618,7 @@ namespace VideoPngTools
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                // Parsing uses the current culture, so a comma-decimal locale may fail to read
-                // ffprobe's dot output and return zero.
-                if (double.TryParse(output.Trim(), out double seconds))
+                if (double.TryParse(output.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
                 {
                     return TimeSpan.FromSeconds(seconds);
                 }
