@@ -142,7 +142,11 @@ namespace VideoPngTools
                         bmp.Freeze();
                         list.Add(new ImageItem { FileName = Path.GetFileName(file), Image = bmp, IsSelected = true });
                     }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        // 解码失败也列出，以便取消勾选删除
+                        list.Add(new ImageItem { FileName = Path.GetFileName(file), IsSelected = true });
+                    }
                 }
                 FolderList.ItemsSource = list;
             }
@@ -258,13 +262,23 @@ namespace VideoPngTools
             // 删除未选中的文件
             foreach (var item in items.Where(i => !i.IsSelected).ToList())
             {
-                try { File.Delete(item.Image.UriSource.LocalPath); } catch { }
+                try { File.Delete(Path.Combine(currentOutputFolder, item.FileName)); }
+                catch (Exception ex)
+                {
+                    ShowError("删除失败，未重新编号", ex);
+                    return;
+                }
             }
 
-            // 重新编号
-            var files = Directory.GetFiles(currentOutputFolder, "*.png")
-                                 .OrderBy(f => f)
-                                 .ToList();
+            // 按列表顺序重新编号，先改成临时名，避免与已有文件重名
+            var files = items.Where(i => i.IsSelected)
+                             .Select(i => Path.Combine(currentOutputFolder, i.FileName))
+                             .ToList();
+            for (int i = 0; i < files.Count; i++)
+            {
+                File.Move(files[i], files[i] + ".tmp");
+                files[i] += ".tmp";
+            }
             for (int i = 0; i < files.Count; i++)
             {
                 string oldFile = files[i];
@@ -451,11 +465,19 @@ namespace VideoPngTools
             if (!Directory.Exists(targetFolder))
                 Directory.CreateDirectory(targetFolder);
 
-            await ResizeImagesAsync(sourceFolder, targetFolder, dlg.IsByHeight, dlg.TargetPixel);
+            try
+            {
+                await ResizeImagesAsync(sourceFolder, targetFolder, dlg.IsByHeight, dlg.TargetPixel);
+            }
+            catch (Exception ex)
+            {
+                ShowError("缩放失败", ex);
+                return;
+            }
 
             MessageBox.Show("缩放完成！");
-            // currentOutputFolder still points at the source folder, so Save, Reload and a second
-            // resize keep acting on the unscaled frames.
+            // 之后的保存、重新加载和缩放都作用于缩放后的文件夹
+            currentOutputFolder = targetFolder;
             LoadImages(targetFolder); // 缩放后加载目标文件夹
             RefreshPlayerWindow();
         }
@@ -499,6 +521,8 @@ namespace VideoPngTools
 
                         using (Process process = Process.Start(startInfo))
                         {
+                            // 读走 stderr，防止管道写满后 FFmpeg 阻塞
+                            process.BeginErrorReadLine();
                             process.WaitForExit();
                         }
                         completed++;
