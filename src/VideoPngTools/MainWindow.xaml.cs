@@ -322,7 +322,7 @@ namespace VideoPngTools
                             // 解析 FFmpeg 进度
                             if (e.Data.StartsWith("out_time_ms="))
                             {
-                                if (double.TryParse(e.Data.Split('=')[1], out double outTimeMs))
+                                if (double.TryParse(e.Data.Split('=')[1], out double outTimeUs))
                                 {
                                     // 获取视频时长（单位：秒）
                                     this.Dispatcher.Invoke(() =>
@@ -334,7 +334,7 @@ namespace VideoPngTools
                                             // Infinity or NaN, and the empty catch hides any
                                             // failure from the progress bar.
                                             TimeSpan totalDuration = GetVideoDuration(videoPath);
-                                            double percent = Math.Min(100, (outTimeMs / 1000 / totalDuration.TotalMilliseconds) * 100);
+                                            double percent = Math.Min(100, (outTimeUs / 1000 / totalDuration.TotalMilliseconds) * 100);
                                             ProgressBar.Value = percent;
                                             ProgressText.Text = $"{percent:F1}%";
                                         }
