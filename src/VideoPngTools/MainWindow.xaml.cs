@@ -179,12 +179,12 @@ namespace VideoPngTools
 
                 string videoPath = ofd.FileName;
                 TxtVideoPath.Text = videoPath;
-                string videoName = System.IO.Path.GetFileNameWithoutExtension(videoPath);
+                string videoName = Path.GetFileNameWithoutExtension(videoPath);
                 string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
                 // The timestamp makes a new folder for each extraction, so running the same video
                 // twice never mixes frames, e.g. pngs\clip-20240101_120000.
-                currentOutputFolder = System.IO.Path.Combine(basePngFolder, $"{videoName}-{timestamp}");
-                System.IO.Directory.CreateDirectory(currentOutputFolder);
+                currentOutputFolder = Path.Combine(basePngFolder, $"{videoName}-{timestamp}");
+                Directory.CreateDirectory(currentOutputFolder);
 
                 // 异步分解视频，防止卡死
                 await ConvertToPngAsync(videoPath, currentOutputFolder);
@@ -683,7 +683,7 @@ namespace VideoPngTools
             }
             catch
             {
-                MessageBox.Show($"{title}");
+                MessageBox.Show(title);
             }
         }
         private void TryLoadLastFolderOnStartup()
